@@ -53,7 +53,7 @@ public class EdgeController : MonoBehaviour
         {
             if (targetPlayerNode == null)
             {
-                string targetName = "PlayerNode_" + recieverID;
+                string targetName = "Player_" + recieverID;
                 targetPlayerNode = GameObject.Find(targetName);
                 if (targetPlayerNode != null)
                 {
