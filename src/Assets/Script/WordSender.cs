@@ -27,7 +27,7 @@ public class WordResponse
 
 public class WordSender : MonoBehaviourPunCallbacks
 {
-    private string serverUrl = "https://word-position-server.example/position";//サーバーのURL
+    public string serverUrl = "https://word-position-server.example/position";//サーバーのURL
     private Coroutine sendingCoroutine;
     public PlayerNodeController playerNodeController;
 
