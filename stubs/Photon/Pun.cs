@@ -133,7 +133,7 @@ public static class PhotonNetwork
         foreach (MonoBehaviour behaviour in view.gameObject.GetComponentsInChildren<MonoBehaviour>(true))
         {
             MethodInfo info = behaviour.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            if (info?.IsDefined(typeof(PunRPC)) == true) Engine.Call(behaviour, method, args);
+            if (info?.IsDefined(typeof(PunRPC)) == true) Engine.Try(() => info.Invoke(behaviour, args));
         }
     }
 
