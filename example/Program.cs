@@ -126,7 +126,6 @@ public static class Program
             case "click":
                 InfoBoardAudioController button = GameObject.Find("InfoBoard_" + words[1])?.GetComponentsInChildren<InfoBoardAudioController>().FirstOrDefault();
                 if (button) button.OnClick();
-                else Console.WriteLine("No ON/OFF button on InfoBoard_" + words[1]);
                 break;
             case "key":
                 string[] args = words[1].Split(' ');
@@ -141,9 +140,6 @@ public static class Program
                 break;
             case "quit":
                 quit = true;
-                break;
-            default:
-                Console.WriteLine("Lines: say TEXT | click N | key K[+K...] [SECONDS] | show | quit");
                 break;
         }
     }

@@ -25,7 +25,7 @@ public class Game : IDisposable
         Parameter.voiceConnection = new bool[10, 10];
     }
 
-    // Starts that server's program in this process, on a free port; it ends with the test run.
+    // Runs that server's program in this process, on a free port.
     protected static int Start(string project)
     {
         int free = FreePort();
@@ -43,7 +43,6 @@ public class Game : IDisposable
         return free;
     }
 
-    // Builds the scene and runs frames until this player's node stands.
     protected static void Play(int actor)
     {
         Scene.Build();
@@ -77,7 +76,7 @@ public class Game : IDisposable
     }
 }
 
-// Another player, speaking the room server's protocol: it spawns its board and node (views N001, N002) and reads what reaches it.
+// Another player, speaking the room server's protocol: its board and node are views N001 and N002.
 public class Peer : IDisposable
 {
     readonly TcpClient tcp;
@@ -97,7 +96,7 @@ public class Peer : IDisposable
         Send(new { op = "inst", name = "PlayerNode", view = actor * 1000 + 2 });
     }
 
-    void Send(object message) => tcp.GetStream().Write(JsonSerializer.SerializeToUtf8Bytes(message).Append((byte)'\n').ToArray());
+    public void Send(object message) => tcp.GetStream().Write(JsonSerializer.SerializeToUtf8Bytes(message).Append((byte)'\n').ToArray());
 
     // Runs frames until a message of that op or RPC name reaches this player.
     public JsonNode Read(string what)

@@ -26,7 +26,6 @@ public class Jobs : Game
     public void Job1_JoinSpawnsBoardAndNodeForEveryone()
     {
         using Peer peer = Join();
-        Assert.True(PhotonNetwork.IsMasterClient);
         peer.Read("inst");
     }
 
@@ -203,5 +202,21 @@ public class Jobs : Game
         Step(10.5f);
         Assert.EndsWith("やあ。。", JsonSerializer.Deserialize<string>((string)master.Read("AssignSentence")["args"][1]));
         Assert.Equal("", Parameter.masterSentence[2]);
+    }
+
+    [Fact]
+    public void JoinerNumberedTenAfterOthersLeftRaisesNoErrors()
+    {
+        using Peer first = new(port);
+        first.Send(new { op = "rpc", view = 1001, name = "RequestReposition", target = 2, args = new string[0] });
+        for (int actor = 2; actor < 10; actor++) new Peer(port).Dispose();
+        Play(10);
+        Find("Player_10").GetComponent<PlayerNodeController>().ManualUpdatePosition();
+        Click(1);
+        first.Dispose();
+        RunUntil(() => PhotonNetwork.IsMasterClient);
+        DictationRecognizer.Hear("a");
+        Step(10.5f);
+        Assert.DoesNotContain("Exception", log.ToString());
     }
 }

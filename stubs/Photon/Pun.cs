@@ -44,11 +44,10 @@ public static class PhotonNetwork
     {
         public string op, name;
         public int actor, master, view, target;
-        public Vector3 position;
         public string[] types, args;
     }
 
-    // The host's prefab builders by name (Unity loads prefabs from Resources); each builds its object inactive.
+    // The host's prefab builders by name; each builds its object inactive.
     public static readonly Dictionary<string, Func<GameObject>> prefabs = new();
     static readonly JsonSerializerOptions options = new() { IncludeFields = true };
     static readonly Dictionary<int, PhotonView> views = new();
@@ -100,7 +99,7 @@ public static class PhotonNetwork
 
     public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation)
     {
-        Message message = new() { op = "inst", name = prefabName, view = LocalPlayer.ActorNumber * 1000 + ++lastViewID, position = position };
+        Message message = new() { op = "inst", name = prefabName, view = LocalPlayer.ActorNumber * 1000 + ++lastViewID };
         Send(message);
         return Spawn(message, LocalPlayer);
     }
@@ -111,7 +110,6 @@ public static class PhotonNetwork
         PhotonView view = views[message.view] = gameObject.GetComponent<PhotonView>();
         view.ViewID = message.view;
         view.Owner = owner;
-        gameObject.transform.position = message.position;
         gameObject.SetActive(true);
         return gameObject;
     }

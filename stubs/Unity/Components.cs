@@ -31,7 +31,7 @@ public class LineRenderer : Renderer
     public bool useWorldSpace;
     public float startWidth, endWidth;
 
-    public int positionCount { get => positions.Length; set => Array.Resize(ref positions, value); }
+    public int positionCount;
 
     public void SetPosition(int index, Vector3 position) => positions[index] = position;
 

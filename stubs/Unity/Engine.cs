@@ -171,8 +171,6 @@ public class WaitForSeconds(float seconds)
 public class AsyncOperation
 {
     internal Task task;
-
-    public bool isDone => task.IsCompleted;
 }
 
 public class Coroutine
@@ -186,7 +184,7 @@ public class Coroutine
     internal bool Ready => waitingFor switch
     {
         Coroutine inner => inner.done,
-        AsyncOperation operation => operation.isDone,
+        AsyncOperation operation => operation.task.IsCompleted,
         WaitForSeconds => Time.time >= until,
         _ => true
     };

@@ -48,7 +48,7 @@ public class EdgeController : MonoBehaviour
         if (playerNodeController == null || lr == null) return;
 
         //通信状態の変化を検知
-        bool curVoiceConnection = Parameter.voiceConnection[senderID, recieverID];
+        bool curVoiceConnection = senderID < 10 && Parameter.voiceConnection[senderID, recieverID];
         if(prevVoiceConnection != curVoiceConnection)
         {
             if (targetPlayerNode == null)

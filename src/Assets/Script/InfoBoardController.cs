@@ -65,7 +65,7 @@ public class InfoBoardController : MonoBehaviourPunCallbacks
     [PunRPC]
     private void RequestReposition()
     {
-        RepositionAllChildren();
+        if (infoArea != null) RepositionAllChildren();
     }
 
     private void RepositionAllChildren()

@@ -56,6 +56,7 @@ public class PlayerNodeController : MonoBehaviourPun
 
     public void ManualUpdatePosition()
     {
+        if (playerID >= 10) return;
         Vector3 masterPos = Parameter.masterPosition[0];
         Vector3 newPos = Parameter.masterPosition[playerID];
 
