@@ -76,7 +76,7 @@ public class Game : IDisposable
     }
 }
 
-// Another player, speaking the room server's protocol: its board and node are views N001 and N002.
+// Another player, over the room server's protocol; its board and node are views N001, N002.
 public class Peer : IDisposable
 {
     readonly TcpClient tcp;

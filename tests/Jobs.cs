@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Windows.Speech;
 
-// One test a job of DESIGN.md, then the branches they rest on, through the example's scene.
+// One test a job of DESIGN.md, then the branches they rest on.
 public class Jobs : Game
 {
     static GameObject Find(string name) => GameObject.Find(name);
@@ -26,6 +26,7 @@ public class Jobs : Game
     public void Job1_JoinSpawnsBoardAndNodeForEveryone()
     {
         using Peer peer = Join();
+        Assert.True(PhotonNetwork.IsMasterClient);
         peer.Read("inst");
     }
 
