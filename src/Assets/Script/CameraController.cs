@@ -41,7 +41,7 @@ public class CameraController : MonoBehaviour
 
     void HandleRotation()
     {
-        if ((Input.GetKey(KeyCode.LeftShift)) || Input.GetKey(KeyCode.RightShift))
+        if (Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift))
         {
             float rotateX = 0f;
             if (Input.GetKey(KeyCode.UpArrow)) rotateX -= rotationSpeed * Time.deltaTime;

@@ -43,13 +43,9 @@ public class PlayerNodeController : MonoBehaviourPun
 
     void Update()
     {
-        if(gameObject.name == "Player_" + playerID)
+        if(gameObject.name != "Player_" + playerID)
         {
-
-        }
-        else
-        {
-             gameObject.name = "Player_" + playerID;
+            gameObject.name = "Player_" + playerID;
         }
 
     }
@@ -78,10 +74,6 @@ public class PlayerNodeController : MonoBehaviourPun
         Renderer rend = GetComponent<Renderer>();
         Color startColor = rend != null ? rend.material.color : Color.white;
         Color targetColor = ComputeColorFromPosition(targetPosition);
-        string oldText = infoBoardController.text;
-
-        //テキスト情報準備
-        int maxLen = Mathf.Max(oldText.Length, newText.Length);
 
         while (elapsed < moveDuration)
         {
