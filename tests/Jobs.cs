@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Windows.Speech;
 
-// One test a job of DESIGN.md, then the branches they rest on.
+// One test a job, then the branches they rest on.
 public class Jobs : Game
 {
     static GameObject Find(string name) => GameObject.Find(name);
@@ -23,7 +23,7 @@ public class Jobs : Game
     }
 
     [Fact]
-    public void Job1_JoinSpawnsBoardAndNodeForEveryone()
+    public void JoinSpawnsBoardAndNodeForEveryone()
     {
         using Peer peer = Join();
         Assert.True(PhotonNetwork.IsMasterClient);
@@ -31,7 +31,7 @@ public class Jobs : Game
     }
 
     [Fact]
-    public void Job2_NodeStartsAtItsCornerWithItsNumber()
+    public void NodeStartsAtItsCornerWithItsNumber()
     {
         using Peer peer = new(port);
         Play(2);
@@ -41,7 +41,7 @@ public class Jobs : Game
     }
 
     [Fact]
-    public void Job3_BoardsSpreadAcrossInfoAreaAgainOnEnterAndLeave()
+    public void BoardsSpreadAcrossInfoAreaAgainOnEnterAndLeave()
     {
         Peer peer = Join();
         Assert.Equal(-800f + 1600f / 3f, Find("InfoBoard_1").transform.localPosition.x, 3);
@@ -53,7 +53,7 @@ public class Jobs : Game
     }
 
     [Fact]
-    public void Job4_SpeechIsCommittedEachPeriodEmptyOnesSkippedAndDictationRestarts()
+    public void SpeechIsCommittedEachPeriodEmptyOnesSkippedAndDictationRestarts()
     {
         Play(1);
         DictationRecognizer.Hear("こんにちは");
@@ -67,7 +67,7 @@ public class Jobs : Game
     }
 
     [Fact]
-    public void Job5_MasterPostsSlotsAndSharesPositions()
+    public void MasterPostsSlotsAndSharesPositions()
     {
         Scene.wordServerUrl = $"http://127.0.0.1:{Start("WordPositionServer")}/position";
         Play(1);
@@ -78,7 +78,7 @@ public class Jobs : Game
     }
 
     [Fact]
-    public void Job6_SharedPositionMovesNodeAndFillsBoard()
+    public void SharedPositionMovesNodeAndFillsBoard()
     {
         Play(1);
         Vector3[] positions = new Vector3[10];
@@ -93,7 +93,7 @@ public class Jobs : Game
     }
 
     [Fact]
-    public void Job7_ToggleSwitchesLinkOnEveryClientAndLaterJoiners()
+    public void ToggleSwitchesLinkOnEveryClientAndLaterJoiners()
     {
         using Peer peer = Join();
         Assert.Empty(Find("InfoBoard_1").GetComponentsInChildren<InfoBoardAudioController>());
@@ -106,7 +106,7 @@ public class Jobs : Game
     }
 
     [Fact]
-    public void Job8_VoiceIsHeardOnlyOverAnOpenLink()
+    public void VoiceIsHeardOnlyOverAnOpenLink()
     {
         using Peer peer = Join();
         Assert.True(Find("Player_1").GetComponent<Recorder>().enabled && Find("Player_2").GetComponent<Speaker>().enabled);
@@ -119,7 +119,7 @@ public class Jobs : Game
     }
 
     [Fact]
-    public void Job9_OpenLinkDrawsEdgeThatFollowsTheOtherNodeSecondClickClosesIt()
+    public void OpenLinkDrawsEdgeThatFollowsTheOtherNodeSecondClickClosesIt()
     {
         using Peer peer = Join();
         LineRenderer edge = Find("Player_1").GetComponentsInChildren<LineRenderer>()[1];
@@ -137,7 +137,7 @@ public class Jobs : Game
     }
 
     [Fact]
-    public void Job10_ArrowsMoveAndTiltTheCameraAndBackspaceResetsIt()
+    public void ArrowsMoveAndTiltTheCameraAndBackspaceResetsIt()
     {
         Scene.Build();
         Step(0.1f);
@@ -156,7 +156,7 @@ public class Jobs : Game
     }
 
     [Fact]
-    public void Job11_MarkerTakesTheHueOfItsAngleAndSaturationOfItsDistance()
+    public void MarkerTakesTheHueOfItsAngleAndSaturationOfItsDistance()
     {
         Scene.Build();
         Step(0.1f);
@@ -165,7 +165,7 @@ public class Jobs : Game
     }
 
     [Fact]
-    public void Job12_NewMasterSendsSentencesAndLaysOutBoards()
+    public void NewMasterSendsSentencesAndLaysOutBoards()
     {
         Scene.wordServerUrl = $"http://127.0.0.1:{Start("WordPositionServer")}/position";
         Peer master = new(port);
