@@ -3,7 +3,7 @@ using UnityEngine;
 public class EdgeController : MonoBehaviour
 {
     private int senderID;
-    private int recieverID;
+    private int receiverID;
     private LineRenderer lr;
     public Material dotlineMaterial;
     public PlayerNodeController playerNodeController;
@@ -21,7 +21,7 @@ public class EdgeController : MonoBehaviour
         }
 
         senderID = playerNodeController.localPlayerID;
-        recieverID = transform.GetSiblingIndex();
+        receiverID = transform.GetSiblingIndex();
 
         lr = GetComponent<LineRenderer>();
         if (lr == null)
@@ -48,12 +48,12 @@ public class EdgeController : MonoBehaviour
         if (playerNodeController == null || lr == null) return;
 
         //通信状態の変化を検知
-        bool curVoiceConnection = senderID < 10 && Parameter.voiceConnection[senderID, recieverID];
+        bool curVoiceConnection = senderID < 10 && Parameter.voiceConnection[senderID, receiverID];
         if(prevVoiceConnection != curVoiceConnection)
         {
             if (targetPlayerNode == null)
             {
-                string targetName = "Player_" + recieverID;
+                string targetName = "Player_" + receiverID;
                 targetPlayerNode = GameObject.Find(targetName);
                 if (targetPlayerNode != null)
                 {

@@ -18,10 +18,10 @@ public class PlayerNodeAudioController : MonoBehaviourPun
     
     void Start()
     {
-        GameObject hoge = GameObject.Find("Main Camera");
-        if (hoge)
+        GameObject mainCameraObj = GameObject.Find("Main Camera");
+        if (mainCameraObj)
         {
-            audioListener = hoge.GetComponent<AudioListener>();
+            audioListener = mainCameraObj.GetComponent<AudioListener>();
         }
 
         audioListener.enabled = true;
