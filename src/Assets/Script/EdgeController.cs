@@ -48,7 +48,7 @@ public class EdgeController : MonoBehaviour
         if (playerNodeController == null || lr == null) return;
 
         //通信状態の変化を検知
-        bool curVoiceConnection = senderID < 10 && Parameter.voiceConnection[senderID, receiverID];
+        bool curVoiceConnection = senderID < Parameter.slotCount && Parameter.voiceConnection[senderID, receiverID];
         if(prevVoiceConnection != curVoiceConnection)
         {
             if (targetPlayerNode == null)

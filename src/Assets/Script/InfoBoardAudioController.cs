@@ -40,6 +40,6 @@ public class InfoBoardAudioController : MonoBehaviourPun
     [PunRPC] 
     void UpdateVoiceConnectionStatus(int from, int to)
     {
-        if (from < 10 && to < 10) Parameter.voiceConnection[from, to] = !Parameter.voiceConnection[from, to];
+        if (from < Parameter.slotCount && to < Parameter.slotCount) Parameter.voiceConnection[from, to] = !Parameter.voiceConnection[from, to];
     }
 }

@@ -6,10 +6,11 @@ public class Parameter : MonoBehaviour
     public static float sendInterval = 10f; //送信間隔
     public static float positionScale = 10f; //移動倍率
     public static float edgeWidth = 5f;
+    public const int slotCount = 10; //プレイヤー枠の数
     public static string[] word = new string[6]; //発言記録
-    public static string[] masterSentence = new string[10];
-    public static Vector3[] masterPosition = new Vector3[10];
-    public static bool[,] voiceConnection = new bool [10, 10];
+    public static string[] masterSentence = new string[slotCount];
+    public static Vector3[] masterPosition = new Vector3[slotCount];
+    public static bool[,] voiceConnection = new bool [slotCount, slotCount];
 
     void Awake()
     {

@@ -36,7 +36,7 @@ public class PlayerNodeAudioController : MonoBehaviourPun
 
     void Update()
     {
-        if(ownerPlayerID < 10 && localPlayerID < 10 && Parameter.voiceConnection[ownerPlayerID, localPlayerID])
+        if(ownerPlayerID < Parameter.slotCount && localPlayerID < Parameter.slotCount && Parameter.voiceConnection[ownerPlayerID, localPlayerID])
         {
             audioSource.volume = 1f;
         }

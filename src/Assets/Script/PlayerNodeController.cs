@@ -52,7 +52,7 @@ public class PlayerNodeController : MonoBehaviourPun
 
     public void ManualUpdatePosition()
     {
-        if (playerID >= 10) return;
+        if (playerID >= Parameter.slotCount) return;
         Vector3 masterPos = Parameter.masterPosition[0];
         Vector3 newPos = Parameter.masterPosition[playerID];
 

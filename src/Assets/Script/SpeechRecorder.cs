@@ -95,7 +95,7 @@ public class SpeechRecorder : MonoBehaviourPun
 
         if (PhotonNetwork.IsMasterClient)
         {
-            if (playerID < 10) Parameter.masterSentence[playerID] = newSentence;
+            if (playerID < Parameter.slotCount) Parameter.masterSentence[playerID] = newSentence;
             Debug.Log($"👑 MasterClientとしてmasterSentenceを更新: ID={playerID} → {newSentence}");
         }
         else
@@ -109,7 +109,7 @@ public class SpeechRecorder : MonoBehaviourPun
     [PunRPC]
     void AssignSentence(int senderID, string receivedSentence)
     {
-        if (!PhotonNetwork.IsMasterClient || senderID >= 10) return;
+        if (!PhotonNetwork.IsMasterClient || senderID >= Parameter.slotCount) return;
 
         Parameter.masterSentence[senderID] = receivedSentence;
 
