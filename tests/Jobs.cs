@@ -212,6 +212,7 @@ public class Jobs : Game
         first.Send(new { op = "rpc", view = 1001, name = "RequestReposition", target = 2, args = new string[0] });
         for (int actor = 2; actor < 10; actor++) new Peer(port).Dispose();
         Play(10);
+        RunUntil(() => Find("InfoBoard_1"));
         Find("Player_10").GetComponent<PlayerNodeController>().ManualUpdatePosition();
         Click(1);
         first.Dispose();
